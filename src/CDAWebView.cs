@@ -66,7 +66,7 @@ namespace MinoTia.aFine.Editors
                 {
                     XslCompiledTransform transformer = new XslCompiledTransform();
                     transformer.Load(file);
-                    string shortName = file.Substring(file.LastIndexOf('\\') + 1);
+                    string shortName = Path.GetFileName(file);
                     XslTransformers.Add(shortName, transformer);
                 }
             }

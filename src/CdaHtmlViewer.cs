@@ -40,7 +40,7 @@ namespace MinoTia.aFine.Editors
                 {
                     if (string.IsNullOrEmpty(firstXslt))
                         firstXslt = file;
-                    if (file.Substring(file.LastIndexOf('\\') + 1).ToUpper()!=defaultXslt)
+                    if (Path.GetFileName(file).ToUpper()!=defaultXslt)
                         continue;
                     _transform = new XslCompiledTransform();
                     _transform.Load(file);

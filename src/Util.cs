@@ -10,7 +10,7 @@ using MinoTia.Utilities;
 
 
 
-namespace MinoTia.aFine.Editors
+namespace MinoTia.aFine.Utils
 {
     public static class Util
     {
@@ -75,7 +75,14 @@ namespace MinoTia.aFine.Editors
             }
             
         }
-      
+
+        /// <summary>
+        /// The value of the named public property, e.g. the Patient table of a CdaDs.
+        /// </summary>
+        public static object GetProperty(object source, string propertyName)
+        {
+            return source.GetType().GetProperty(propertyName).GetValue(source, null);
+        }
 
     }
 }

@@ -16,6 +16,7 @@ namespace MinoTia.aFine.Editors.ReportForms
         public ReportChoice(List<ListViewItem> items)
         {
             InitializeComponent();
+            LocalizeControls();
             _listViewReports.Items.Clear();
             foreach (ListViewItem item in items)
             {
