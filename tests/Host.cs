@@ -9,8 +9,6 @@ using MinoTia.aFine.Example;
 using MinoTia.DocumentManagement;
 using Xunit;
 
-[assembly: CollectionBehavior(DisableTestParallelization = true)]
-
 namespace MinoTia.aFine.Editors.Tests
 {
     /// <summary>The host's side of the tests: the example's samples and a viewer set up on them.</summary>
@@ -75,8 +73,6 @@ namespace MinoTia.aFine.Editors.Tests
             _timer.Start();
         }
 
-        public List<Form> Seen { get; } = new List<Form>();
-
         public Dialogs On<T>(Action<T> act, Func<T, bool> match = null) where T : Form
         {
             _steps.Enqueue(new KeyValuePair<Func<Form, bool>, Action<Form>>(f => f is T && (match == null || match((T)f)), f => act((T)f)));
@@ -93,11 +89,11 @@ namespace MinoTia.aFine.Editors.Tests
             ((Button)form.Controls.Find(button, true).Single()).PerformClick();
         }
 
-        public static void Edit(Form editor, string from, string to)
+        public static void Edit(Form editor, string from, string to, string button = "OK")
         {
             Control text = editor.Controls.Find("Document", true).Single();
             text.Text = text.Text.Replace(from, to);
-            Click(editor, "OK");
+            Click(editor, button);
         }
 
         private void Tick(object sender, EventArgs e)
@@ -107,7 +103,6 @@ namespace MinoTia.aFine.Editors.Tests
             if (form != null)
             {
                 _idleTicks = 0;
-                Seen.Add(form);
                 _steps.Dequeue().Value(form);
             }
             else if (++_idleTicks > 100)
