@@ -114,7 +114,8 @@ namespace MinoTia.aFine.Example
         private static IFile Load(IDocumentViewer viewer, string[] args)
         {
             byte[] data = System.IO.File.ReadAllBytes(args[2]);
-            IFile file = new MinoTia.DocumentManagement.File { Name = Path.GetFileName(args[2]), Data = data, Size = data.Length };
+            // The host keeps no data for an empty file.
+            IFile file = new MinoTia.DocumentManagement.File { Name = Path.GetFileName(args[2]), Data = data.Length == 0 ? null : data, Size = data.Length };
             viewer.Initialize(new Template(args[1]), file, new DMContext());
             return file;
         }
