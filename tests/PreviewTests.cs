@@ -1,9 +1,10 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Reflection;
+using System.Runtime.CompilerServices;
 using System.Resources;
 using System.Windows.Forms;
-using MinoTia.aFine.Utils;
 using MinoTia.DocumentManagement;
 using Xunit;
 
@@ -58,28 +59,25 @@ namespace MinoTia.aFine.Editors.Tests
             Directory.CreateDirectory(root + "Config/Xsl");
             System.IO.File.WriteAllText(root + "Config/Xsl/other.xsl",
                 "<xsl:stylesheet version='1.0' xmlns:xsl='http://www.w3.org/1999/XSL/Transform'><xsl:template match='/'><p>other <xsl:value-of select='//title' /></p></xsl:template></xsl:stylesheet>");
-            AppDomain domain = AppDomain.CreateDomain("fallback", null, AppDomain.CurrentDomain.SetupInformation);
+            // The stylesheet is chosen when the type initializes: run that again with the other root.
+            FieldInfo transform = typeof(CdaHtmlViewer).GetField("_transform", BindingFlags.NonPublic | BindingFlags.Static);
+            RuntimeHelpers.RunClassConstructor(typeof(CdaHtmlViewer).TypeHandle);
+            object original = transform.GetValue(null);
             try
             {
-                domain.SetData("root", root);
-                domain.DoCallBack(LoadPreviewFromRoot);
-                Assert.EndsWith("<p>other Discharge Summary</p>", (string)domain.GetData("html"));
+                Minotia.Configuration.ConfigurationManager.AppSettings["aFine.RootDir"] = root;
+                transform.SetValue(null, null);
+                typeof(CdaHtmlViewer).TypeInitializer.Invoke(null, null);
+                CdaHtmlViewer viewer = new CdaHtmlViewer();
+                viewer.LoadContent(Host.Discharge);
+                Assert.EndsWith("<p>other Discharge Summary</p>", Host.Html(Host.Field<WebBrowser>(viewer, "_browser")));
             }
             finally
             {
-                AppDomain.Unload(domain);
+                Minotia.Configuration.ConfigurationManager.AppSettings.Remove("aFine.RootDir");
+                transform.SetValue(null, original);
                 Directory.Delete(root, true);
             }
-        }
-
-        /// <summary>Runs in a new domain, where the preview chooses its stylesheet afresh.</summary>
-        private static void LoadPreviewFromRoot()
-        {
-            Util.GetPathCR("aFine.XslDir", "Xsl Directory");
-            Minotia.Configuration.ConfigurationManager.AppSettings["aFine.RootDir"] = (string)AppDomain.CurrentDomain.GetData("root");
-            CdaHtmlViewer viewer = new CdaHtmlViewer();
-            viewer.LoadContent(Host.Discharge);
-            AppDomain.CurrentDomain.SetData("html", Host.Html(Host.Field<WebBrowser>(viewer, "_browser")));
         }
     }
 }
