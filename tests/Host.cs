@@ -55,6 +55,23 @@ namespace MinoTia.aFine.Editors.Tests
         {
             return parent.Controls.Find(name, true).Single().Text;
         }
+
+        public static IEnumerable<T> All<T>(Control parent) where T : Control
+        {
+            foreach (Control child in parent.Controls)
+            {
+                if (child is T)
+                    yield return (T)child;
+                foreach (T descendant in All<T>(child))
+                    yield return descendant;
+            }
+        }
+
+        /// <summary>What a report viewer shows: the stand-in renders its report as text.</summary>
+        public static string Page(Control parent)
+        {
+            return string.Join("\n", All<TextBox>(parent).Select(t => t.Text)).Replace("\r\n", "\n");
+        }
     }
 
     /// <summary>
@@ -103,7 +120,9 @@ namespace MinoTia.aFine.Editors.Tests
             if (form != null)
             {
                 _idleTicks = 0;
-                _steps.Dequeue().Value(form);
+                Action<Form> act = _steps.Dequeue().Value;
+                // Acted on outside the tick, so a dialog that the action opens runs its own loop.
+                form.BeginInvoke(act, form);
             }
             else if (++_idleTicks > 100)
             {
