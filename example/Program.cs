@@ -153,7 +153,7 @@ namespace MinoTia.aFine.Example
                 Console.WriteLine("  " + property.Key + ": " + Describe(property.Value));
         }
 
-        /// <summary>The non-empty values of an HL7 data type's fields, e.g. "12345 2.16.840.1.113883.19.5".</summary>
+        /// <summary>The non-empty values of an HL7 data type's fields, e.g. "2.16.840.1.113883.19.5 12345" for an id.</summary>
         private static string Describe(object value)
         {
             if (value == null || value is string)

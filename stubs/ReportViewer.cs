@@ -23,7 +23,6 @@ namespace Microsoft.Reporting.WinForms
 
     public class Warning
     {
-        public string Message { get; set; }
     }
 
     public class ReportDataSource
