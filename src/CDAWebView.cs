@@ -52,8 +52,8 @@ namespace MinoTia.aFine.Editors
 
         /// <summary>
         /// Every *.xsl file in the folder is compiled once per process and keyed by its file name
-        /// without the folder. Keys are case-sensitive. If one file fails to load, the loop stops,
-        /// so the files listed after it are never added.
+        /// without the folder. Keys are case-sensitive. A file that fails to load is only traced,
+        /// and the files listed after it are still added.
         /// </summary>
         static CDAWebView()
         {
@@ -64,10 +64,17 @@ namespace MinoTia.aFine.Editors
 
                 foreach (string file in Directory.GetFiles(path, "*.xsl"))
                 {
-                    XslCompiledTransform transformer = new XslCompiledTransform();
-                    transformer.Load(file);
-                    string shortName = Path.GetFileName(file);
-                    XslTransformers.Add(shortName, transformer);
+                    try
+                    {
+                        XslCompiledTransform transformer = new XslCompiledTransform();
+                        transformer.Load(file);
+                        string shortName = Path.GetFileName(file);
+                        XslTransformers.Add(shortName, transformer);
+                    }
+                    catch (Exception ex)
+                    {
+                        System.Diagnostics.Trace.WriteLine(ex.ToString());
+                    }
                 }
             }
             catch (Exception ex)
@@ -84,10 +91,10 @@ namespace MinoTia.aFine.Editors
             AddEvents();
             Text = Properties.Resources.CDAWebView_Title;
             // The setting is looked up exactly as written, so it must equal a file name in the
-            // same case and without a folder. Otherwise SelectedTransform stays null until a
-            // caller sets it.
+            // same case and without a folder. Otherwise, or when it is missing, SelectedTransform
+            // stays null until a caller sets it.
             String defaultXslt = ConfigurationManager.AppSettings["aFine.DefaultXSLT"];
-            if (XslTransformers.ContainsKey(defaultXslt))
+            if (defaultXslt != null && XslTransformers.ContainsKey(defaultXslt))
                 SelectedTransform = XslTransformers[defaultXslt];
         }
 
@@ -207,7 +214,7 @@ namespace MinoTia.aFine.Editors
 
         public void LoadContent()
         {
-            if (this._doc == null) return;
+            if (this._doc == null || _selectedTransform == null) return;
 
             // The local copy shadows the field, so the field keeps the original text. The
             // stripping matches the preview panel: the HL7 default namespace and exact-case
@@ -216,7 +223,7 @@ namespace MinoTia.aFine.Editors
 
             XmlReader reader = XmlReader.Create(new StringReader(_doc));
             MemoryStream stream = new MemoryStream();
-            // SelectedTransform must be set before the form loads. Transform errors are not caught
+            // Without a SelectedTransform the view stays empty. Transform errors are not caught
             // here, so they escape the Load handler.
             _selectedTransform.Transform(reader, null, stream);
             if (stream.Length > 0)

@@ -278,8 +278,13 @@ namespace MinoTia.aFine.Editors
                 bool isDirty = false;
 
                 byte[] newDocumentByteArray = ConvertUtil.GetBytes(newDocument);
-                // Data is replaced only when the edited text differs from the text the session
-                // started with. isDirty reports exactly that.
+                // A file without data (a new document) takes the edited text even when unchanged.
+                if (_file.Data == null)
+                {
+                    _file.Data = newDocumentByteArray;
+                }
+                // Otherwise data is replaced only when the edited text differs from the text the
+                // session started with. isDirty reports exactly that.
                 if (!newDocument.Equals(_documentString))
                 {
                     isDirty = true;
@@ -382,8 +387,9 @@ namespace MinoTia.aFine.Editors
                 }
                 EditDocument();
             }
-            catch (Exception)
+            catch (Exception ex)
             {
+                ErrorMessageBox.Show(ex.Message, ex.Message, ex.StackTrace);
             }
         }
 
@@ -500,6 +506,9 @@ namespace MinoTia.aFine.Editors
             finally
             {
                 AppDomain.CurrentDomain.AssemblyResolve -= CurrentDomain_AssemblyResolve;             
+                _templatePackage.PerfomCleanUp = PerformCleanUp;
+                _templatePackage.Dispose();
+                _templatePackage = null;
             }
         }
 
@@ -565,8 +574,6 @@ namespace MinoTia.aFine.Editors
                 // The render format name is upper-cased, e.g. "pdf" becomes "PDF".
                 byte[] renderBytes = report.Render(format.ToUpper(), null, out encoding, out mimeType, out extension, out streamIds, out warnings);
 
-                report.Dispose();
-
                 return renderBytes;
 
             }
@@ -575,6 +582,10 @@ namespace MinoTia.aFine.Editors
                 
                 return null;
             }
+            finally
+            {
+                report.Dispose();
+            }
             
 
         }
@@ -582,8 +593,8 @@ namespace MinoTia.aFine.Editors
         #region Transformation
 
         /// <summary>
-        /// The stylesheet is loaded on first use from the CDAXSLSubPath app setting and cached for
-        /// the lifetime of this instance.
+        /// The stylesheet is loaded on first use from the CDAXSLSubPath app setting and, once it
+        /// has loaded, cached for the lifetime of this instance.
         /// </summary>
         private XslCompiledTransform Transform
         {
@@ -592,8 +603,9 @@ namespace MinoTia.aFine.Editors
                 if (_transform == null)
                 {
                     string transFormPath = ConfigurationManager.AppSettings["CDAXSLSubPath"];
-                    _transform = new XslCompiledTransform();
-                    _transform.Load(transFormPath);
+                    XslCompiledTransform transform = new XslCompiledTransform();
+                    transform.Load(transFormPath);
+                    _transform = transform;
                 }
                 return _transform;
             }
@@ -772,12 +784,18 @@ namespace MinoTia.aFine.Editors
             {
                 AppDomain.CurrentDomain.AssemblyResolve -= CurrentDomain_AssemblyResolve;
                 splashScreen.CloseSplashScreen();
+                if (_templatePackage != null)
+                {
+                    _templatePackage.PerfomCleanUp = PerformCleanUp;
+                    _templatePackage.Dispose();
+                    _templatePackage = null;
+                }
             }
         }
 
         /// <summary>
-        /// Returns null before InternalInitialize has run and after an edit session has disposed
-        /// the package.
+        /// Returns null before InternalInitialize has run and after an edit, preview or export has
+        /// disposed the package.
         /// </summary>
         private List<string> GetReportList(){
             FormularPackage package = _templatePackage as FormularPackage;
@@ -924,8 +942,8 @@ namespace MinoTia.aFine.Editors
             if (cdaDocument != null && cdaDocument.title != null)
             {
                 // The name is the title text and the set id extension, e.g. "Discharge" and "42"
-                // give "Discharge 42".
-                file.Name = cdaDocument.title.text + " " + cdaDocument.setId.extension;
+                // give "Discharge 42"; without a set id, the title alone.
+                file.Name = cdaDocument.title.text + (cdaDocument.setId == null ? string.Empty : " " + cdaDocument.setId.extension);
             }
             return file;
         }

@@ -53,11 +53,17 @@ namespace MinoTia.aFine.Editors
 
         #region Private Mehods
         /// <summary>
-        /// Replaces whatever was hosted with a new WPF editor inside an ElementHost. The banner
-        /// flag is read only here, so ShowPatientBanner changes show up on the next load.
+        /// Closes and disposes the editor hosted before, then hosts a new WPF editor inside an
+        /// ElementHost. The banner flag is read only here, so ShowPatientBanner changes show up on
+        /// the next load.
         /// </summary>
         private void CreateEditor()
         {
+            if (_host != null)
+            {
+                _editor.Close();
+                _host.Dispose();
+            }
             Controls.Clear();
             Update();
             _host = new System.Windows.Forms.Integration.ElementHost();

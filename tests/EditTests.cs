@@ -46,6 +46,27 @@ namespace MinoTia.aFine.Editors.Tests
         }
 
         [Fact]
+        public void NewWithoutEditKeepsTheBuiltDocument()
+        {
+            FormularEditor viewer = Viewer(null, Context());
+            using (new Dialogs().OnEditor(f => Dialogs.Click(f, "OK")))
+                viewer.New();
+
+            Assert.Equal(new[] { false }, _discarded);
+            Assert.Contains("<given>Ana</given>", Encoding.UTF8.GetString(viewer.GetFile().Data));
+        }
+
+        [Fact]
+        public void NewWithoutSetIdIsNamedByItsTitle()
+        {
+            FormularEditor viewer = Viewer(null, Context());
+            using (new Dialogs().OnEditor(f => Dialogs.Edit(f, "<setId ", "<other ")))
+                viewer.New();
+
+            Assert.Equal("Discharge Summary", viewer.GetFile().Name);
+        }
+
+        [Fact]
         public void OpenSavesTheEdit()
         {
             IFile file = Host.File(Host.Discharge);

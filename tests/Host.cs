@@ -39,6 +39,12 @@ namespace MinoTia.aFine.Editors.Tests
             return viewer;
         }
 
+        /// <summary>The template packages expanded into the temporary folder and not yet released.</summary>
+        public static int Expanded()
+        {
+            return Directory.GetDirectories(Path.GetTempPath(), "aFine.*").Length;
+        }
+
         public static T Field<T>(object owner, string name)
         {
             return (T)owner.GetType().GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(owner);

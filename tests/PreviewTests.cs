@@ -1,10 +1,13 @@
 using System;
+using System.Collections.Generic;
+using System.Collections.Specialized;
 using System.IO;
 using System.Linq;
 using System.Reflection;
 using System.Runtime.CompilerServices;
 using System.Resources;
 using System.Windows.Forms;
+using System.Xml.Xsl;
 using MinoTia.DocumentManagement;
 using Xunit;
 
@@ -42,9 +45,11 @@ namespace MinoTia.aFine.Editors.Tests
                 print = bar(f).Items[0];
                 f.Close();
             }, f => !bar(f).Items[1].Available); // Print Preview is hidden once the application is idle.
+            int expanded = Host.Expanded();
             using (dialogs)
                 Host.Viewer("plain.afm", Host.File(Host.Discharge)).ShowPrintPreview();
 
+            Assert.Equal(expanded, Host.Expanded());
             Assert.Contains("<h1>Discharge Summary</h1>", html);
             Assert.Equal(new ResourceManager("MinoTia.aFine.Editors.Properties.Resources", typeof(CDAWebView).Assembly).GetString("CDAWebView_Title"), title);
             Assert.Equal("Print", print.ToolTipText);
@@ -52,8 +57,10 @@ namespace MinoTia.aFine.Editors.Tests
             Assert.True(print.Enabled);
         }
 
-        [Fact]
-        public void PreviewFallsBackToTheFirstStylesheet()
+        [Theory]
+        [InlineData("CDA.xsl")]
+        [InlineData(null)]
+        public void PreviewFallsBackToTheFirstStylesheet(string defaultXslt)
         {
             string root = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName()) + Path.DirectorySeparatorChar;
             Directory.CreateDirectory(root + "Config/Xsl");
@@ -63,9 +70,11 @@ namespace MinoTia.aFine.Editors.Tests
             FieldInfo transform = typeof(CdaHtmlViewer).GetField("_transform", BindingFlags.NonPublic | BindingFlags.Static);
             RuntimeHelpers.RunClassConstructor(typeof(CdaHtmlViewer).TypeHandle);
             object original = transform.GetValue(null);
+            string configured = Minotia.Configuration.ConfigurationManager.AppSettings["aFine.DefaultXSLT"];
             try
             {
                 Minotia.Configuration.ConfigurationManager.AppSettings["aFine.RootDir"] = root;
+                Minotia.Configuration.ConfigurationManager.AppSettings["aFine.DefaultXSLT"] = defaultXslt;
                 transform.SetValue(null, null);
                 typeof(CdaHtmlViewer).TypeInitializer.Invoke(null, null);
                 CdaHtmlViewer viewer = new CdaHtmlViewer();
@@ -75,9 +84,44 @@ namespace MinoTia.aFine.Editors.Tests
             finally
             {
                 Minotia.Configuration.ConfigurationManager.AppSettings.Remove("aFine.RootDir");
+                Minotia.Configuration.ConfigurationManager.AppSettings["aFine.DefaultXSLT"] = configured;
                 transform.SetValue(null, original);
                 Directory.Delete(root, true);
             }
+        }
+
+        [Theory]
+        [InlineData("bad", true)] // a stylesheet that does not compile beside the default one
+        [InlineData("missing", false)] // no stylesheet folder: an empty view
+        [InlineData("unset", false)] // no default stylesheet setting: an empty view
+        public void PrintPreviewOpensWithTheStylesheetsThatLoad(string fault, bool shown)
+        {
+            NameValueCollection settings = Minotia.Configuration.ConfigurationManager.AppSettings;
+            string root = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName()) + Path.DirectorySeparatorChar;
+            Directory.CreateDirectory(root + "Config/Xsl");
+            string configured = settings["aFine.DefaultXSLT"];
+            Dictionary<string, XslCompiledTransform> loaded = CDAWebView.XslTransformers;
+            string html = null;
+            try
+            {
+                System.IO.File.Copy(Path.Combine(Path.GetDirectoryName(typeof(CDAWebView).Assembly.Location), "Config/Xsl/CDA.xsl"), root + "Config/Xsl/CDA.xsl");
+                System.IO.File.WriteAllText(root + "Config/Xsl/bad.xsl", "<xsl:stylesheet");
+                if (fault == "unset")
+                    settings["aFine.DefaultXSLT"] = null;
+                else
+                    settings["aFine.RootDir"] = fault == "bad" ? root : root + "missing" + Path.DirectorySeparatorChar;
+                typeof(CDAWebView).TypeInitializer.Invoke(null, null);
+                using (new Dialogs().On<CDAWebView>(f => { html = f.SelectedTransform == null ? null : Host.Html(Host.Field<WebBrowser>(f, "_webBrowser")); f.Close(); }))
+                    Host.Viewer("plain.afm", Host.File(Host.Discharge)).ShowPrintPreview();
+            }
+            finally
+            {
+                settings["aFine.DefaultXSLT"] = configured;
+                settings.Remove("aFine.RootDir");
+                CDAWebView.XslTransformers = loaded;
+                Directory.Delete(root, true);
+            }
+            Assert.Equal(shown, html != null && html.Contains("<h1>Discharge Summary</h1>"));
         }
     }
 }

@@ -16,7 +16,9 @@ namespace MinoTia.aFine.Editors.Tests
 
         private static string Export(string template, string document, string report, out bool narrative)
         {
+            int expanded = Host.Expanded();
             byte[] result = Host.Viewer(template, Host.File(document)).ExportPrintPreview(RenderFormat.Pdf, report, out narrative);
+            Assert.Equal(expanded, Host.Expanded());
             return result == null ? null : Encoding.UTF8.GetString(result).Replace("\r\n", "\n");
         }
 

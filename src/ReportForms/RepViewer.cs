@@ -65,9 +65,9 @@ namespace MinoTia.aFine.Editors.ReportForms
                     string.IsNullOrEmpty(reportViewer1.LocalReport.ReportPath))
                     return false;
 
-                // Case-insensitive through ToUpper: any path containing "tipizate" in any case
-                // matches.
-                return reportViewer1.LocalReport.ReportPath.ToUpper().Contains(TIPIZATE);
+                // Case-insensitive through ToUpperInvariant: any path containing "tipizate" in any
+                // case and culture matches.
+                return reportViewer1.LocalReport.ReportPath.ToUpperInvariant().Contains(TIPIZATE);
             }
         }
 
