@@ -60,7 +60,7 @@ namespace MinoTia.aFine.Editors
             XslTransformers = new Dictionary<string, XslCompiledTransform>();
             try
             {
-                String path = MinoTia.aFine.Utils.Util.GetPathCR("aFine.XslDir", "Xsl Directory");
+                String path = Util.GetPathCR("aFine.XslDir", "Xsl Directory");
 
                 foreach (string file in Directory.GetFiles(path, "*.xsl"))
                 {

@@ -30,7 +30,7 @@ namespace MinoTia.aFine.Editors
         {
             try
             {
-                var path = MinoTia.aFine.Utils.Util.GetPathCR("aFine.XslDir", "Xsl Directory");
+                var path = Util.GetPathCR("aFine.XslDir", "Xsl Directory");
                 var defaultXslt = ConfigurationManager.AppSettings["aFine.DefaultXSLT"] ?? string.Empty;
                 // For example, "Styles\cda.xsl" becomes "CDA.XSL" for the comparison.
                 defaultXslt = defaultXslt.Substring(defaultXslt.LastIndexOf('\\') + 1).ToUpper();

@@ -63,9 +63,8 @@ namespace MinoTia.aFine.Editors
         Assembly CurrentDomain_AssemblyResolve(object sender, ResolveEventArgs args)
         {
            
-            Assembly zz = AppDomain.CurrentDomain.GetAssemblies()
+            return AppDomain.CurrentDomain.GetAssemblies()
                  .FirstOrDefault(a => a.FullName == args.Name);
-            return zz;
           
         }
 

@@ -51,7 +51,7 @@ namespace MinoTia.aFine.Editors
 
         #endregion
 
-        #region Private Mehods
+        #region Private Methods
         /// <summary>
         /// Closes and disposes the editor hosted before, then hosts a new WPF editor inside an
         /// ElementHost. The banner flag is read only here, so ShowPatientBanner changes show up on
@@ -197,21 +197,14 @@ namespace MinoTia.aFine.Editors
         /// </summary>
         private void GetCDAFinish(string result, Exception exception)
         {
-            MainEditor.VoidDelegate finishDelegate = null;
             if (Application.Current == null) // Check for Windows Form Application
-            {
-                if (finishDelegate == null)
+                BeginInvoke(new aFine.MainEditor.VoidDelegate(() =>
                 {
-                    finishDelegate = new aFine.MainEditor.VoidDelegate(() =>
+                    if (GetCDACompleted != null)
                     {
-                        if (GetCDACompleted != null)
-                        {
-                            GetCDACompleted(this, new GetCDACompletedArgs(result, exception));
-                        }
-                    });
-                }
-                BeginInvoke(finishDelegate);
-            }
+                        GetCDACompleted(this, new GetCDACompletedArgs(result, exception));
+                    }
+                }));
             else
                 Application.Current.Dispatcher.BeginInvoke(new aFine.MainEditor.VoidDelegate(() =>
                 {
