@@ -214,14 +214,13 @@ namespace MinoTia.aFine.Editors
 
         public void LoadContent()
         {
-            if (this._doc == null || _selectedTransform == null) return;
+            if (_doc == null || _selectedTransform == null) return;
 
-            // The local copy shadows the field, so the field keeps the original text. The
-            // stripping matches the preview panel: the HL7 default namespace and exact-case
-            // encoding declarations are removed.
-            string _doc = this._doc.Replace("xmlns=\"urn:hl7-org:v3\"", "").Replace(" encoding=\"utf-16\"", "").Replace(" encoding=\"utf-8\"", "");
+            // The field keeps the original text. The stripping matches the preview panel: the
+            // HL7 default namespace and exact-case encoding declarations are removed.
+            string document = _doc.Replace("xmlns=\"urn:hl7-org:v3\"", "").Replace(" encoding=\"utf-16\"", "").Replace(" encoding=\"utf-8\"", "");
 
-            XmlReader reader = XmlReader.Create(new StringReader(_doc));
+            XmlReader reader = XmlReader.Create(new StringReader(document));
             MemoryStream stream = new MemoryStream();
             // Without a SelectedTransform the view stays empty. Transform errors are not caught
             // here, so they escape the Load handler.

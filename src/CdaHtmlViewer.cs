@@ -79,9 +79,9 @@ namespace MinoTia.aFine.Editors
             // stylesheet's unprefixed patterns match them. The text is already decoded, so the
             // encoding declaration is dropped. Matching is exact text, so a declaration spelled
             // "UTF-8" stays.
-            string _doc = doc.Replace("xmlns=\"urn:hl7-org:v3\"", "").Replace(" encoding=\"utf-16\"", "").Replace(" encoding=\"utf-8\"", "");
+            string document = doc.Replace("xmlns=\"urn:hl7-org:v3\"", "").Replace(" encoding=\"utf-16\"", "").Replace(" encoding=\"utf-8\"", "");
 
-            XmlReader reader = XmlReader.Create(new StringReader(_doc));
+            XmlReader reader = XmlReader.Create(new StringReader(document));
             MemoryStream stream = new MemoryStream();
             try
             {

@@ -305,14 +305,14 @@ namespace MinoTia.aFine.Editors
                 // and trace are therefore taken from the innermost exception, while the text keeps
                 // the outermost trace captured first.
                 StringBuilder b = new StringBuilder();
-                string Sstack = ex.StackTrace;
+                string outerStackTrace = ex.StackTrace;
                 b.Append(ex.Message);
                 while (ex.InnerException != null)
                 {
                     ex = ex.InnerException;
                     b.AppendLine(ex.Message);
                 }
-                b.AppendLine(Sstack);
+                b.AppendLine(outerStackTrace);
                 ErrorMessageBox.Show(ex.Message, b.ToString(), ex.StackTrace);
             }
             finally
@@ -543,12 +543,12 @@ namespace MinoTia.aFine.Editors
                 if (!CDAValidator.ValidateCDA(cdaStr, out messages))
                     return null;
 
-                ClinicalDocument aFine = null;
+                ClinicalDocument clinicalDocument = null;
                 XmlSerializer deserializer = new XmlSerializer(typeof(ClinicalDocument));
                 using (MemoryStream stream = new MemoryStream(new UTF8Encoding().GetBytes(cdaStr)))
-                    aFine = (ClinicalDocument)deserializer.Deserialize(stream);
+                    clinicalDocument = (ClinicalDocument)deserializer.Deserialize(stream);
 
-                CdaDs reportDS = new Translator().Translate(aFine);
+                CdaDs reportDS = new Translator().Translate(clinicalDocument);
 
                 string dataSourceName;
                 ReportDataSource dataSource;
