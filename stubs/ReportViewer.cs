@@ -79,7 +79,6 @@ namespace Microsoft.Reporting.WinForms
         private readonly Dictionary<string, string> _parameterValues = new Dictionary<string, string>();
 
         public string ReportPath { get; set; }
-        public string ReportEmbeddedResource { get; set; }
         public ReportDataSourceCollection DataSources { get { return _dataSources; } }
 
         public event SubreportProcessingEventHandler SubreportProcessing;

@@ -76,9 +76,6 @@ namespace MinoTia.aFine.Editors.ReportForms
             const string p_Color = "Color";
             ReportParameter p = null;
 
-            var reportPath = reportViewer1.LocalReport.ReportPath;
-            var reportEmbededResourceName = reportViewer1.LocalReport.ReportEmbeddedResource;
-
             // Typed documents always get Color "White"; other reports get "Black" only if they
             // declare that parameter. The value stays set after printing, so the on-screen view
             // keeps it.
